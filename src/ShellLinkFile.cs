@@ -1,0 +1,85 @@
+using Microsoft.Win32.SafeHandles;
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace Sage.UI.WindowsAPI
+{
+    public partial class ShellLinkFile : System.IDisposable
+    {
+        private unsafe ShellLinkInterfaces* _pShell;
+        private String _pfileName;
+        public unsafe ShellLinkFile()
+        {
+            _pShell = (ShellLinkInterfaces*)0;
+            _pfileName = (string)null;
+        }
+        private void DisposeManaged()
+        {
+            this.Uninitialize();
+        }
+        public void Create(String sourcePath, String targetPath, String description)
+        {
+            // Only one link may be built per open state.
+            if (this.IsOpen())
+            {
+                throw new Exception("The link file is currently open");
+            }
+            this.ValidateNonEmptyStringArg(sourcePath, "sourcePath");
+            this.ValidateNonEmptyStringArg(targetPath, "targetPath");
+            // The comparison ignores case, so ".LNK" is kept. Otherwise an existing extension is
+            // replaced ("a.txt" becomes "a.lnk") and a bare name gets one appended ("a" becomes
+            // "a.lnk").
+            if (String.Compare(Path.GetExtension(targetPath), ".lnk", true) != 0)
+            {
+                if (Path.HasExtension(targetPath))
+                {
+                    targetPath = Path.ChangeExtension(targetPath, ".lnk");
+                }
+                else
+                {
+                    targetPath = String.Format("{0}.lnk", targetPath);
+                }
+            }
+            // From this point IsOpen returns true, so any further Create call throws until the
+            // file name is cleared again.
+            this._pfileName = targetPath;
+            this.CreateInterfaces();
+            this.SetPath(sourcePath);
+            this.SetDescription(description);
+            this.Save();
+        }
+        /// <summary>
+        /// Marshalled as a single byte.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool IsOpen()
+        {
+            return this._pfileName != (string)null;
+        }
+        private void ValidateNonEmptyStringArg(String argument, String name)
+        {
+            if (argument == (string)null)
+                throw new ArgumentNullException(name, string.Format("A NULL {0} argument was passed to a shell link file", name));
+            if (argument.Length == 0)
+                throw new ArgumentException(string.Format("An empty {0} argument was passed to a shell link file", name), name);
+        }
+        private void Uninitialize()
+        {
+            this.Close();
+            Module1.CoUninitialize();
+        }
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                this.DisposeManaged();
+            }
+        }
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize((object)this);
+        }
+    }
+}
