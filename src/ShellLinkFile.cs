@@ -81,5 +81,55 @@ namespace Sage.UI.WindowsAPI
             this.Dispose(true);
             GC.SuppressFinalize((object)this);
         }
+        private unsafe void CreateInterfaces()
+        {
+            Module1.CoInitialize(0);
+            this._pShell = (ShellLinkInterfaces*)Marshal.AllocHGlobal(sizeof(ShellLinkInterfaces));
+            Guid clsid = new Guid("00021401-0000-0000-C000-000000000046");
+            Guid iid = new Guid("000214F9-0000-0000-C000-000000000046");
+            Marshal.ThrowExceptionForHR(Module1.CoCreateInstance(ref clsid, 0, 1, ref iid, out this._pShell->pShellLink));
+            iid = new Guid("0000010B-0000-0000-C000-000000000046");
+            Marshal.ThrowExceptionForHR(Marshal.QueryInterface(this._pShell->pShellLink, in iid, out this._pShell->pPersistFile));
+        }
+        private void SetPath(String path)
+        {
+            this.CallShellLink(20, path);
+        }
+        private void SetDescription(String description)
+        {
+            this.CallShellLink(7, description);
+        }
+        private unsafe void CallShellLink(int slot, String value)
+        {
+            nint pLink = this._pShell->pShellLink;
+            fixed (char* pValue = value)
+            {
+                Marshal.ThrowExceptionForHR(((delegate* unmanaged<nint, char*, int>)(*(void***)pLink)[slot])(pLink, pValue));
+            }
+        }
+        private unsafe void Save()
+        {
+            nint pFile = this._pShell->pPersistFile;
+            fixed (char* pName = this._pfileName)
+            {
+                Marshal.ThrowExceptionForHR(((delegate* unmanaged<nint, char*, int, int>)(*(void***)pFile)[6])(pFile, pName, 1));
+            }
+        }
+        public unsafe void Close()
+        {
+            if (this._pShell != (ShellLinkInterfaces*)0)
+            {
+                Marshal.Release(this._pShell->pPersistFile);
+                Marshal.Release(this._pShell->pShellLink);
+                Marshal.FreeHGlobal((nint)this._pShell);
+                this._pShell = (ShellLinkInterfaces*)0;
+            }
+            this._pfileName = (string)null;
+        }
+    }
+    internal struct ShellLinkInterfaces
+    {
+        public nint pShellLink;
+        public nint pPersistFile;
     }
 }
