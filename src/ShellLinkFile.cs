@@ -8,11 +8,11 @@ namespace Sage.UI.WindowsAPI
     public partial class ShellLinkFile : System.IDisposable
     {
         private unsafe ShellLinkInterfaces* _pShell;
-        private String _pfileName;
+        private String _fileName;
         public unsafe ShellLinkFile()
         {
             _pShell = (ShellLinkInterfaces*)0;
-            _pfileName = (string)null;
+            _fileName = (string)null;
         }
         private void DisposeManaged()
         {
@@ -43,7 +43,7 @@ namespace Sage.UI.WindowsAPI
             }
             // From this point IsOpen returns true, so any further Create call throws until the
             // file name is cleared again.
-            this._pfileName = targetPath;
+            this._fileName = targetPath;
             this.CreateInterfaces();
             this.SetPath(sourcePath);
             this.SetDescription(description);
@@ -55,7 +55,7 @@ namespace Sage.UI.WindowsAPI
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsOpen()
         {
-            return this._pfileName != (string)null;
+            return this._fileName != (string)null;
         }
         private void ValidateNonEmptyStringArg(String argument, String name)
         {
@@ -110,7 +110,7 @@ namespace Sage.UI.WindowsAPI
         private unsafe void Save()
         {
             nint pFile = this._pShell->pPersistFile;
-            fixed (char* pName = this._pfileName)
+            fixed (char* pName = this._fileName)
             {
                 Marshal.ThrowExceptionForHR(((delegate* unmanaged<nint, char*, int, int>)(*(void***)pFile)[6])(pFile, pName, 1));
             }
@@ -124,7 +124,7 @@ namespace Sage.UI.WindowsAPI
                 Marshal.FreeHGlobal((nint)this._pShell);
                 this._pShell = (ShellLinkInterfaces*)0;
             }
-            this._pfileName = (string)null;
+            this._fileName = (string)null;
         }
     }
     internal struct ShellLinkInterfaces
