@@ -67,7 +67,7 @@ namespace Sage.UI.WindowsAPI
         private void Uninitialize()
         {
             this.Close();
-            Module1.CoUninitialize();
+            Ole32.CoUninitialize();
         }
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
@@ -83,11 +83,11 @@ namespace Sage.UI.WindowsAPI
         }
         private unsafe void CreateInterfaces()
         {
-            Module1.CoInitialize(0);
+            Ole32.CoInitialize(0);
             this._pShell = (ShellLinkInterfaces*)Marshal.AllocHGlobal(sizeof(ShellLinkInterfaces));
             Guid clsid = new Guid("00021401-0000-0000-C000-000000000046");
             Guid iid = new Guid("000214F9-0000-0000-C000-000000000046");
-            Marshal.ThrowExceptionForHR(Module1.CoCreateInstance(ref clsid, 0, 1, ref iid, out this._pShell->pShellLink));
+            Marshal.ThrowExceptionForHR(Ole32.CoCreateInstance(ref clsid, 0, 1, ref iid, out this._pShell->pShellLink));
             iid = new Guid("0000010B-0000-0000-C000-000000000046");
             Marshal.ThrowExceptionForHR(Marshal.QueryInterface(this._pShell->pShellLink, in iid, out this._pShell->pPersistFile));
         }

@@ -4,11 +4,11 @@ using System.Runtime.InteropServices;
 
 namespace Sage.UI.WindowsAPI
 {
-    internal static unsafe class Module1
+    internal static unsafe class Ole32
     {
         private static readonly void** _vtable = (void**)Marshal.AllocHGlobal(21 * sizeof(nint));
         private static readonly String[] _strings = new String[2];
-        static Module1()
+        static Ole32()
         {
             _vtable[0] = (delegate* unmanaged<nint, Guid*, nint*, int>)&QueryInterface;
             _vtable[2] = (delegate* unmanaged<nint, int>)&Release;
