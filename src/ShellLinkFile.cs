@@ -11,8 +11,8 @@ namespace Sage.UI.WindowsAPI
         private String _fileName;
         public unsafe ShellLinkFile()
         {
-            _pShell = (ShellLinkInterfaces*)0;
-            _fileName = (string)null;
+            _pShell = null;
+            _fileName = null;
         }
         private void DisposeManaged()
         {
@@ -55,11 +55,11 @@ namespace Sage.UI.WindowsAPI
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsOpen()
         {
-            return this._fileName != (string)null;
+            return this._fileName != null;
         }
         private void ValidateNonEmptyStringArg(String argument, String name)
         {
-            if (argument == (string)null)
+            if (argument == null)
                 throw new ArgumentNullException(name, string.Format("A NULL {0} argument was passed to a shell link file", name));
             if (argument.Length == 0)
                 throw new ArgumentException(string.Format("An empty {0} argument was passed to a shell link file", name), name);
@@ -79,7 +79,7 @@ namespace Sage.UI.WindowsAPI
         public void Dispose()
         {
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
         private unsafe void CreateInterfaces()
         {
@@ -117,14 +117,14 @@ namespace Sage.UI.WindowsAPI
         }
         public unsafe void Close()
         {
-            if (this._pShell != (ShellLinkInterfaces*)0)
+            if (this._pShell != null)
             {
                 Marshal.Release(this._pShell->pPersistFile);
                 Marshal.Release(this._pShell->pShellLink);
                 Marshal.FreeHGlobal((nint)this._pShell);
-                this._pShell = (ShellLinkInterfaces*)0;
+                this._pShell = null;
             }
-            this._fileName = (string)null;
+            this._fileName = null;
         }
     }
     internal struct ShellLinkInterfaces
